@@ -97,8 +97,7 @@ namespace Swiss
 		public new void Clear()
 		{
 			base.Clear();
-			// Every line is dropped and Dirty is set afterwards, not cleared.
-			fDirty = true;
+			fDirty = false;
 		}
 
 
@@ -454,12 +453,12 @@ namespace Swiss
 		[IsTested]
 		public StringDictionary ReadSection( string aSection )
 		{
-			// Section matching here is case-sensitive, unlike ReadString. StringDictionary
-			// lowercases keys and throws ArgumentException when a key repeats, ignoring case.
+			// Section matching ignores case, as in ReadString. StringDictionary lowercases keys and
+			// throws ArgumentException when a key repeats, ignoring case.
 			StringDictionary dictbuff = new StringDictionary();
 			foreach( IniFileLine line in this )
 			{
-				if( line.Section.Equals( aSection ) && line.Key.Trim().Length != 0 )
+				if( line.Section.Equals( aSection, StringComparison.OrdinalIgnoreCase ) && line.Key.Trim().Length != 0 )
 				{
 					dictbuff.Add( line.Key, line.Value );
 				}
@@ -480,9 +479,9 @@ namespace Swiss
 			StringCollection values = new StringCollection();
 			foreach( IniFileLine line in this )
 			{
-				// Section matching is case-sensitive here as well. Lines whose value is blank are
-				// skipped.
-				if( line.Section.Equals( aSection ) && line.Value.Trim().Length != 0 )
+				// Section matching ignores case here as well. Lines whose value is blank or null
+				// (key-only lines) are skipped.
+				if( line.Section.Equals( aSection, StringComparison.OrdinalIgnoreCase ) && !string.IsNullOrWhiteSpace( line.Value ) )
 				{
 					values.Add( line.Value );
 				}
@@ -621,10 +620,8 @@ namespace Swiss
 		{
 			string dateBuff = ReadString( aSection, aKey, aDefault.ToString() );
 			var tmp = new DateTime();
-			// There is no ValueExists check here. For a missing key the default's own text is
-			// parsed, so the result is the default's time of day on the minimum date rather than
-			// aDefault itself. Only text that fails to parse returns aDefault unchanged.
-			if( DateTime.TryParse( dateBuff, out tmp ) )
+			// A missing key or text that fails to parse returns aDefault unchanged.
+			if( ValueExists( aSection, aKey ) && DateTime.TryParse( dateBuff, out tmp ) )
 				return new DateTime().AddTicks( tmp.TimeOfDay.Ticks );
 			else
 				return aDefault;
@@ -1206,10 +1203,7 @@ namespace Swiss
 			{
 				if( String.IsNullOrEmpty( Application.ProductName ) )
 				{
-					// With no product name, the last folder name of AppDir is used rather than the
-					// executable file name.
-					string[] dirs = AppDir.Split(Path.DirectorySeparatorChar);
-					return Path.ChangeExtension( dirs[ dirs.Length - 1 ], "" );
+					return Path.GetFileNameWithoutExtension( Application.ExecutablePath );
 				}
 				else
 				{
@@ -1431,8 +1425,7 @@ namespace Swiss
 			foreach( IniFileLine line in this )
 			{
 				// Lines with an empty section, i.e. anything parsed before the first header, are
-				// never written and so are lost on save.
-				if( line.Section.Length == 0 ) continue;
+				// written above it with no header of their own.
 				// A header is written whenever the section changes, so a section split by another
 				// one gets a second header.
 				if( !aSection.Equals( line.Section, StringComparison.OrdinalIgnoreCase ) )
@@ -1499,7 +1492,7 @@ namespace Swiss
 		{
 			using( StringReader sr = new StringReader( value ) )
 			{ //Read in value
-				// Replaces the lines rather than merging into them; Clear marks Dirty.
+				// Replaces the lines rather than merging into them; each added line marks Dirty.
 				Clear();
 				try
 				{
@@ -1520,7 +1513,7 @@ namespace Swiss
 						if( ( strLine.Length == 0 ) && ( strComment.Length != 0 ) )
 						{
 							// A comment-only line takes the current section. Before any header
-							// that section is empty, and _GetText skips it.
+							// that section is empty, and _GetText writes it above the first one.
 							Add( new IniFileLine( aSection, "", "", strComment ) ); //Comment Only
 							continue;
 						}
