@@ -64,7 +64,7 @@ namespace Swiss
 			{
 				Debug.WriteLine( e.Property.Name );
 			}
-			WriteString( e.Property.Category, e.Property.Name, e.Value.ToString(), e.Property.Description );
+			WriteString( e.Property.Category, e.Property.Name, e.Value?.ToString(), e.Property.Description );
 		}
 
 
@@ -156,11 +156,13 @@ namespace Swiss
 		public void EraseSection( string aSection )
 		{
 			// Runs backwards so RemoveAt does not shift lines still to be checked. Comment-only
-			// lines of the section go too, because they carry its name.
+			// lines of the section go too, because they carry its name. RemoveAt does not mark
+			// Dirty, so each removal does.
 			for( int i = Count - 1; i >= 0; i-- )
 			{
 				if( this[ i ].Section.Equals( aSection, StringComparison.OrdinalIgnoreCase ) )
 				{
+					fDirty = true;
 					RemoveAt( i );
 				}
 			}
@@ -665,11 +667,12 @@ namespace Swiss
 		[IsTested]
 		public void Rename( string aFileName )
 		{
-			// Saves under the new name first, then deletes the previously resolved file. Before
-			// any load or save FileName is null, and File.Exists then returns false.
+			// Saves under the new name first, then deletes the previously resolved file unless it
+			// is the one just saved. Before any load or save FileName is null, and File.Exists then
+			// returns false.
 			string prevFileName = this.FileName;
 			this.SaveToFile( aFileName );
-			if( System.IO.File.Exists( prevFileName ) )
+			if( System.IO.File.Exists( prevFileName ) && !prevFileName.Equals( this.FileName, StringComparison.OrdinalIgnoreCase ) )
 				System.IO.File.Delete( prevFileName );
 		}
 
@@ -1473,13 +1476,12 @@ namespace Swiss
 					else
 					{
 						// The value is padded so ';' falls at column CommentPadding. With padding
-						// 72, key Port pads the value to 67 characters (4 + 1 + 67). A key of
-						// CommentPadding characters or more gives a negative width, which PadRight
-						// rejects with ArgumentOutOfRangeException.
+						// 72, key Port pads the value to 67 characters (4 + 1 + 67). A line already
+						// past that column gets no padding and ';' follows it directly.
 						if( line.Value != null )
-							swTmp.WriteLine( "{0}={1};{2}", line.Key, line.Value.PadRight( iCommentPadding - line.Key.Length - 1 ), line.Comment );
+							swTmp.WriteLine( "{0}={1};{2}", line.Key, line.Value.PadRight( Math.Max( 0, iCommentPadding - line.Key.Length - 1 ) ), line.Comment );
 						else
-							swTmp.WriteLine( "{0};{1}", line.Key.PadRight( iCommentPadding - 1 ), line.Comment );
+							swTmp.WriteLine( "{0};{1}", line.Key.PadRight( Math.Max( 0, iCommentPadding - 1 ) ), line.Comment );
 					}
 				}
 			}

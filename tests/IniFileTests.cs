@@ -40,6 +40,9 @@ namespace Swiss
 
 			ini.CommentPadding = 10;
 			Assert.Equal( 10, ini.Text.Split( '\n' ).First( l => l.StartsWith( "x=" ) ).IndexOf( ';' ) );
+			ini.CommentPadding = 0;
+			ini.Text = "[A]\nx=1 ;one\nflag ;f\n";
+			Assert.Equal( "[A]" + NL + "x=1;one" + NL + "flag;f" + NL, ini.Text );
 
 			ini.IgnoreComment = true;
 			ini.Text = "[A]\nk=a;b\n";
@@ -66,6 +69,8 @@ namespace Swiss
 			ini.Rename( renamed );
 			Assert.False( File.Exists( name ) );
 			Assert.Equal( renamed, ini.FileName );
+			ini.Rename( renamed );
+			Assert.True( File.Exists( renamed ) );
 
 			IniFile loaded = new IniFile( IniFileType.Transient );
 			loaded.LoadFromFile( renamed );
@@ -213,6 +218,7 @@ namespace Swiss
 			Assert.False( ini.ValueExists( "Server", "Host" ) );
 			ini.Insert( 0, new IniFileLine( "Server", "First", "1", "" ) );
 			Assert.StartsWith( "[Server]" + NL + "First=1" + NL, ini.Text );
+			ini.Dirty = false;
 			ini.EraseSection( "client" );
 			Assert.False( ini.SectionExists( "Client" ) );
 			Assert.True( ini.Dirty );
@@ -243,6 +249,9 @@ namespace Swiss
 			Assert.Equal( "web port", ini.ReadComment( "Server", "Port" ) );
 			Assert.Equal( "81", ini.ReadString( "Client", "Port", "" ) );
 			Assert.Contains( "Port=8080", ini.Text );
+
+			server.SetValue( ini.Bag, null );
+			Assert.Null( ini.ReadString( "Server", "Port", "" ) );
 		}
 
 		[Fact]
