@@ -1029,9 +1029,9 @@ namespace Swiss
 		[IsTested]
 		public void WriteString( string aSection, string aKey, string aValue, string aComment )
 		{
-#region  Solution #1: Adding to a Section
+#region Adding to a Section
 			//Find the last instance of that section and add the new values to the end of the section
-			//(Problem #4: One section overwriting the other if there are multiple occurances of the same section header
+			//(so that one section does not overwrite another where the same section header occurs more than once)
 
 				int insertAt = -1;
 				foreach( IniFileLine line in this )
