@@ -250,25 +250,25 @@ namespace Swiss
 					// time of day on the minimum date reads as a time, and anything else reads as
 					// full date and time. A default of zero ticks counts as date-only.
 					if( dval.Date.Ticks == dval.Ticks ) //Date Only
-						return ( T ) ( object ) ReadDate( aSection, aKey, ( DateTime ) ( object ) aDefaultValue );
+						return ( T ) ( object ) ReadDate( aSection, aKey, dval );
 					else if( dval.Date.Ticks == 0 )
-						return ( T ) ( object ) ReadTime( aSection, aKey, ( DateTime ) ( object ) aDefaultValue );
+						return ( T ) ( object ) ReadTime( aSection, aKey, dval );
 					else
-						return ( T ) ( object ) ReadDateTime( aSection, aKey, ( DateTime ) ( object ) aDefaultValue );
+						return ( T ) ( object ) ReadDateTime( aSection, aKey, dval );
 				case "Byte[]":
 					// The default array is filled in place and fixes the expected element count. A
 					// missing key or a size mismatch returns it unchanged.
-					byte[] aValue1 = ( byte[] ) ( object ) aDefaultValue;
-					ReadStruct( aSection, aKey, ref aValue1 );
-					return ( T ) ( object ) aValue1;
+					byte[] bytes = ( byte[] ) ( object ) aDefaultValue;
+					ReadStruct( aSection, aKey, ref bytes );
+					return ( T ) ( object ) bytes;
 				case "UInt16[]":
-					ushort[] aValue2 = ( ushort[] ) ( object ) aDefaultValue;
-					ReadStruct( aSection, aKey, ref aValue2 );
-					return ( T ) ( object ) aValue2;
+					ushort[] words = ( ushort[] ) ( object ) aDefaultValue;
+					ReadStruct( aSection, aKey, ref words );
+					return ( T ) ( object ) words;
 				case "UInt32[]":
-					uint[] aValue3 = ( uint[] ) ( object ) aDefaultValue;
-					byte chksm = ReadStruct( aSection, aKey, ref aValue3 );
-					return ( T ) ( object ) aValue3;
+					uint[] dwords = ( uint[] ) ( object ) aDefaultValue;
+					ReadStruct( aSection, aKey, ref dwords );
+					return ( T ) ( object ) dwords;
 			}
 			Debug.WriteLine( String.Format( "Unsupported Type '{0}' for 'Read<T>'", ttype.Name ) );
 			return aDefaultValue;
@@ -799,15 +799,15 @@ namespace Swiss
 					var dval=( DateTime ) ( object ) aValue;
 					if( dval.Date.Ticks == dval.Ticks ) //Date Only
 					{
-						WriteDate( aSection, aKey, ( DateTime ) ( object ) aValue, aComment );
+						WriteDate( aSection, aKey, dval, aComment );
 					}
 					else if( dval.Date.Ticks == 0 )
 					{
-						WriteTime( aSection, aKey, ( DateTime ) ( object ) aValue, aComment );
+						WriteTime( aSection, aKey, dval, aComment );
 					}
 					else
 					{
-						WriteDateTime( aSection, aKey, ( DateTime ) ( object ) aValue, aComment );
+						WriteDateTime( aSection, aKey, dval, aComment );
 					}
 					break;
 				case "Byte[]":
