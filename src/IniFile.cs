@@ -1319,7 +1319,7 @@ namespace Swiss
 				this.fBag.Properties.Clear();
 				foreach( IniFileLine line in this )
 				{
-					int psidx = this.fBag.Properties.Add( new PropertySpec( line.Key.ToString(), typeof( string ), line.Section.ToString(), line.Comment.ToString() ) );
+					int psidx = this.fBag.Properties.Add( new PropertySpec( line.Key, typeof( string ), line.Section, line.Comment ) );
 					fBag[ fBag.Properties[ psidx ].Key ] = line.Value;
 				}
 				return fBag;
