@@ -1298,8 +1298,8 @@ namespace Swiss
 		/// </summary>
 		public bool IgnoreComment
 		{
-			get { return iIgnoreComment; }
-			set { iIgnoreComment = value; }
+			get { return bIgnoreComment; }
+			set { bIgnoreComment = value; }
 		}
 
 		public bool Transient
@@ -1507,7 +1507,7 @@ namespace Swiss
 						string strComment = "";
 						// The first ';' starts the comment, so keys and values cannot hold ';'
 						// unless IgnoreComment is set.
-						if( ( strLine.Contains( ";" ) ) && ( iIgnoreComment == false ) )
+						if( ( strLine.Contains( ";" ) ) && ( bIgnoreComment == false ) )
 						{
 							strComment = strLine.Substring( strLine.IndexOf( ";" ) + 1 ).Trim(); //Strip off comment portion
 							strLine    = strLine.Substring( 0, strLine.IndexOf( ";" ) ).Trim(); //Everything up to comment
@@ -1580,7 +1580,7 @@ namespace Swiss
 		private int iCommentPadding=0;
 		private bool bTransient=false;
 		private PropertyTable fBag   = new PropertyTable();
-		private bool iIgnoreComment=false;
+		private bool bIgnoreComment=false;
 
 		[IsTested]
 		private static bool IsMemberTested( MemberInfo member )
