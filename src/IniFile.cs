@@ -176,7 +176,7 @@ namespace Swiss
 		/// <param name="index"></param>
 		/// <param name="value"></param>
 		[IsTested]
-		public new void Insert( int index, IniFileLine value )
+		public void Insert( int index, IniFileLine value )
 		{
 			fDirty = true;
             List.Insert( index, value );
